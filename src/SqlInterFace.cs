@@ -1,12 +1,10 @@
 using System;
 using System.Net.Sockets;
 using System.Data.SqlClient;
-using DorbevikStoreServer;
 using System.Timers;
-using TalrorexDorbevikServer;
 namespace PelroZa
 {
-    public class PelroZa
+    public partial class PelroZa
     {
         /// <summary>
         /// Used for every connection; when it is unset, Open throws and the methods return
@@ -19,7 +17,7 @@ namespace PelroZa
         /// 2, 5 and 6 must run before triggers 10 to 12, and 4 and 8 before views 14 and 15. Each
         /// CREATE fails when the object already exists, so a repeated call returns CannotAccessSQL.
         /// </summary>
-        internal int CreateTables(int Table,bool insertwithtriger)
+        public int CreateTables(int Table,bool insertwithtriger)
         {
             string cmd = "";
             // The row with code '0' has to exist, because DORBEVIK_Item, DORBEVIK_Scale and

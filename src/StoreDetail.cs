@@ -1,6 +1,5 @@
 using System.Net.Sockets;
 using System.Data.SqlClient;
-using DorbevikStoreServer;
 using System.Timers;
 
 namespace PelroZa
