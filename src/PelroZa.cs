@@ -83,7 +83,7 @@ namespace PelroZa
             }
             catch (Exception e)
             {
-                CreateErrorLog.InsertErrorLog("GetAutoHotKeys", "", e.Message);
+                CreateErrorLog.InsertErrorLog("GetHotKeysWithoutGroup", "", e.Message);
                 return count;
             }
         }
@@ -120,7 +120,7 @@ namespace PelroZa
             }
             catch (Exception e)
             {
-                CreateErrorLog.InsertErrorLog("GetAutoHotKeysAclas", "", e.Message);
+                CreateErrorLog.InsertErrorLog("GetHotKeysAclasWithoutGroup", "", e.Message);
                 return count;
             }
         }
