@@ -19,8 +19,12 @@ namespace Example
                     Console.WriteLine("Table " + table + ": " + PelroZa.Result.GetResult(shop.CreateTables(table, true)));
             var plus = new List<PluItems>
             {
-                new PluItems { PluNo = 1, PluName = "سیب", Group = "0", PluUnit = PluUnitType.EACH, UnitPrice = 120000, ItemCode = "1", IndexBarcode = "6260000000011", Text1 = "", Text2 = "", Text3 = "", Text4 = "", Text5 = "", Text6 = "", Text7 = "" },
-                new PluItems { PluNo = 2, PluName = "پرتقال", Group = "0", PluUnit = PluUnitType.EACH, UnitPrice = 90000, ItemCode = "2", IndexBarcode = "6260000000028", Text1 = "", Text2 = "", Text3 = "", Text4 = "", Text5 = "", Text6 = "", Text7 = "" }
+                new PluItems { PluNo = 1, PluName = "سیب", Group = "0", PluUnit = PluUnitType.EACH, UnitPrice = 120000,
+                    ItemCode = "1", IndexBarcode = "6260000000011",
+                    Text1 = "", Text2 = "", Text3 = "", Text4 = "", Text5 = "", Text6 = "", Text7 = "" },
+                new PluItems { PluNo = 2, PluName = "پرتقال", Group = "0", PluUnit = PluUnitType.EACH, UnitPrice = 90000,
+                    ItemCode = "2", IndexBarcode = "6260000000028",
+                    Text1 = "", Text2 = "", Text3 = "", Text4 = "", Text5 = "", Text6 = "", Text7 = "" }
             };
             Console.WriteLine("Save PLUs: " + (shop.InsertSavePLUs(plus) == 0 ? "done" : "failed"));
             Console.WriteLine("Newest item stamp: " + shop.GetMaxItemTimeStampWithoutGroup());

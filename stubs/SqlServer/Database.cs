@@ -53,7 +53,7 @@ namespace SqlServer
     /// </summary>
     public sealed class Database : IDisposable
     {
-        private static readonly Regex Lexer = new Regex(@"(\s*)('(?:[^']|'')*'|\[[^\]]*\]|""[^""]*""|\d+(?:\.\d+)?|@{0,2}[\p{L}_#][\w@#$]*|<>|<=|>=|!=|\S)");
+        private static readonly Regex Lexer = new Regex(@"(\s*)('(?:[^']|'')*'|\[[^\]]*\]|\d+(?:\.\d+)?|@?[\p{L}_]\w*|<>|\S)");
         private static readonly string[] StatementStarts = { "CREATE", "ALTER", "DROP", "INSERT", "UPDATE", "DELETE", "IF" };
         private readonly SqliteConnection connection;
 
@@ -92,8 +92,7 @@ namespace SqlServer
             foreach (Match m in Lexer.Matches(sql))
             {
                 char c = m.Groups[2].Value[0];
-                char kind = c == '\'' ? 's' : c == '[' || c == '"' ? 'q' : char.IsDigit(c) ? 'n'
-                    : char.IsLetter(c) || c == '_' || c == '@' || c == '#' ? 'w' : 'p';
+                char kind = c == '\'' ? 's' : c == '[' ? 'q' : char.IsDigit(c) ? 'n' : char.IsLetter(c) || c == '_' || c == '@' ? 'w' : 'p';
                 tokens.Add(new Tok(kind, m.Groups[2].Value, m.Groups[1].Length > 0));
             }
             return tokens;
@@ -149,7 +148,7 @@ namespace SqlServer
                     statements.Add(current);
                     current = new List<Tok>();
                 }
-                depth += t.Text == "(" ? 1 : t.Text == ")" ? -1 : 0;
+                depth += Depth(t);
                 if (rest || t.Text != ";")
                     current.Add(t);
             }
@@ -158,11 +157,16 @@ namespace SqlServer
             return statements;
         }
 
+        private static int Depth(Tok t)
+        {
+            return t.Text == "(" ? 1 : t.Text == ")" ? -1 : 0;
+        }
+
         private static int Close(List<Tok> t, int open)
         {
             for (int i = open, depth = 0; i < t.Count; i++)
             {
-                depth += t[i].Text == "(" ? 1 : t[i].Text == ")" ? -1 : 0;
+                depth += Depth(t[i]);
                 if (depth == 0)
                     return i;
             }
@@ -203,7 +207,7 @@ namespace SqlServer
                 found = reader.Read();
             int otherwise = close + 1;
             for (int depth = 0; otherwise < s.Count && !(depth == 0 && s[otherwise].Is("ELSE")); otherwise++)
-                depth += s[otherwise].Text == "(" ? 1 : s[otherwise].Text == ")" ? -1 : 0;
+                depth += Depth(s[otherwise]);
             if (found != (exists == 2))
                 RunStatements(s.GetRange(close + 1, otherwise - close - 1), parameters, results);
             else
@@ -226,7 +230,7 @@ namespace SqlServer
                     parts.Add(s.GetRange(start, i - start));
                     start = i + 1;
                 }
-                depth += s[i].Text == "(" ? 1 : s[i].Text == ")" ? -1 : 0;
+                depth += Depth(s[i]);
             }
             foreach (List<Tok> alter in later.Where(a => a.Count > 3 && a[0].Is("ALTER") && a[2].Name.Equals(table, StringComparison.OrdinalIgnoreCase)))
             {
@@ -300,17 +304,14 @@ namespace SqlServer
                 }
                 int insert = t.FindIndex(a => a.Is("INSERT"));
                 int list = t.FindIndex(a => a.Is("VALUES"));
-                if (t.Count == 0 || t[0].Is("DECLARE"))
-                {
-                }
-                else if (t.Count == 6 && t[0].Is("SELECT") && t[1].Text.StartsWith("@") && t[2].Text == "=" && t[4].Is("FROM") && t[5].Is("inserted"))
+                if (t.Count == 6 && t[0].Is("SELECT") && t[1].Text.StartsWith("@") && t[2].Text == "=" && t[4].Is("FROM") && t[5].Is("inserted"))
                     values[t[1].Text] = "NEW.[" + t[3].Name + "]";
                 else if (t.Count > 3 && t[0].Is("SET") && t[1].Text.StartsWith("@") && t[2].Text == "=")
                     values[t[1].Text] = "(" + Substitute(t.Skip(3), values) + ")";
                 else if ((insert == 0 || insert > 1 && t[0].Is("IF")) && list > insert && t[list + 1].Text == "(" && Close(t, list + 1) == t.Count - 1)
                     inserts.Add(Join(t.GetRange(insert, list - insert)) + " SELECT " + Substitute(t.GetRange(list + 2, t.Count - list - 3), values)
                         + (insert == 0 ? "" : " WHERE " + Substitute(t.GetRange(1, insert - 1), values)));
-                else
+                else if (t.Count > 0 && !t[0].Is("DECLARE"))
                     throw new SqlError(50000, "The stand-in cannot run this in a trigger: " + Join(t));
                 t = new List<Tok>();
                 if (i < s.Count && s[i].Text != ";")

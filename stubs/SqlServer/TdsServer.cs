@@ -174,6 +174,7 @@ namespace SqlServer
         {
             var w = new BinaryWriter(new MemoryStream());
             var results = new List<Outcome>();
+            Exception failure = null;
             try
             {
                 int at = BitConverter.ToInt32(payload, 0);
@@ -183,17 +184,16 @@ namespace SqlServer
                     RunProcedure(payload, at, results);
                 else
                     throw new SqlError(50000, "The stand-in does not take packets of type " + type);
-                foreach (Outcome outcome in results)
-                    WriteOutcome(w, outcome);
-                WriteDone(w, 0, 0);
             }
             catch (Exception e)
             {
-                foreach (Outcome outcome in results)
-                    WriteOutcome(w, outcome);
-                WriteError(w, (e as SqlError)?.Number ?? 50000, e.Message);
-                WriteDone(w, 0x02, 0);
+                failure = e;
             }
+            foreach (Outcome outcome in results)
+                WriteOutcome(w, outcome);
+            if (failure != null)
+                WriteError(w, (failure as SqlError)?.Number ?? 50000, failure.Message);
+            WriteDone(w, (ushort)(failure == null ? 0 : 0x02), 0);
             return ((MemoryStream)w.BaseStream).ToArray();
         }
 
@@ -223,7 +223,7 @@ namespace SqlServer
         }
 
         /// <summary>
-        /// Reads one parameter's TYPE_INFO and value: INTN, FLTN, NVARCHAR (also as max) or NTEXT.
+        /// Reads one parameter's TYPE_INFO and value: INTN, FLTN or NVARCHAR.
         /// </summary>
         private static object ReadValue(byte[] b, ref int at)
         {
@@ -236,37 +236,13 @@ namespace SqlServer
                     return DBNull.Value;
                 if (type == 0x6D)
                     return BitConverter.ToDouble(b, at - size);
-                return size == 8 ? BitConverter.ToInt64(b, at - size) : BitConverter.ToInt32(b, at - size);
+                return BitConverter.ToInt32(b, at - size);
             }
-            if (type == 0x63)
-            {
-                int length = BitConverter.ToInt32(b, at + 9);
-                at += 13 + Math.Max(length, 0);
-                return length < 0 ? DBNull.Value : Encoding.Unicode.GetString(b, at - length, length);
-            }
-            if (type != 0xE7)
-                throw new SqlError(50000, "The stand-in does not take parameters of type 0x" + type.ToString("X2"));
-            bool max = BitConverter.ToUInt16(b, at) == 0xFFFF;
-            at += 7;
-            if (!max)
-            {
-                int length = BitConverter.ToUInt16(b, at);
-                at += 2;
-                if (length == 0xFFFF)
-                    return DBNull.Value;
-                at += length;
-                return Encoding.Unicode.GetString(b, at - length, length);
-            }
-            bool isNull = BitConverter.ToUInt64(b, at) == ulong.MaxValue;
-            at += 8;
-            var text = new MemoryStream();
-            for (int chunk; !isNull && (chunk = BitConverter.ToInt32(b, at)) > 0; at += chunk)
-            {
-                at += 4;
-                text.Write(b, at, chunk);
-            }
-            at += isNull ? 0 : 4;
-            return isNull ? DBNull.Value : Encoding.Unicode.GetString(text.ToArray());
+            if (type != 0xE7 || BitConverter.ToUInt16(b, at) == 0xFFFF)
+                throw new SqlError(50000, "The stand-in takes only int, float and nvarchar(n) parameters.");
+            int length = BitConverter.ToUInt16(b, at + 7);
+            at += 9 + (length == 0xFFFF ? 0 : length);
+            return length == 0xFFFF ? DBNull.Value : Encoding.Unicode.GetString(b, at - length, length);
         }
 
         /// <summary>
@@ -362,7 +338,6 @@ namespace SqlServer
 
         private static void WriteName(BinaryWriter w, string name)
         {
-            name = name.Length > 128 ? name.Substring(0, 128) : name;
             w.Write((byte)name.Length);
             w.Write(Encoding.Unicode.GetBytes(name));
         }

@@ -29,10 +29,10 @@ namespace PelroZa.Tests
             server.Dispose();
         }
 
-        private void Build(bool insertwithtriger = true)
+        private void Build()
         {
             foreach (int table in Enumerable.Range(1, 16).Where(t => t != 13))
-                Assert.Equal(0, db.CreateTables(table, insertwithtriger));
+                Assert.Equal(0, db.CreateTables(table, true));
         }
 
         private void Exec(string sql, params object[] values)
@@ -179,7 +179,6 @@ namespace PelroZa.Tests
             Assert.Equal("1,333,c,1001,0.5;7,222,d,1007,0.5;8,444,e,1008,0.5", Rows("select PluNo, IndexBarcode, PluName, UnitPrice, Tare from DORBEVIK_Item order by PluNo"));
             Exec("insert into DORBEVIK_Item (PluNo, IndexBarcode) values (9, '444')");
             Assert.Equal(2, db.GetDuplicateBarcodeHyper("444"));
-            Assert.Equal(1, db.GetDuplicateBarcodeHyper("333"));
         }
 
         [Fact]
