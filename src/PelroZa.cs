@@ -429,8 +429,9 @@ namespace PelroZa
             }
         }
         /// <summary>
-        /// Maps each item's unit onto the scale's unit code: 1 when it equals weightunit and 2 when
-        /// it equals pcsunit, so callers pass the accounting system's numbers for those two units.
+        /// Maps each item's unit onto the scale's unit code: 1 when it equals weightunit, 2 when
+        /// it equals pcsunit and 0 otherwise, so callers pass the accounting system's numbers for
+        /// those two units.
         /// </summary>
         public Int32 InsertHolooItems(List<PluItems> items, int weightunit, int pcsunit)
         {
@@ -455,6 +456,8 @@ namespace PelroZa
                                 counter = 1;
                             else if ((int)item.PluUnit == pcsunit)
                                 counter = 2;
+                            else
+                                counter = 0;
 
                             cmd.Parameters.AddWithValue("@PluNo", item.PluNo);
                             // ItemCode is given the PLU number as well, so imported rows carry the

@@ -160,13 +160,13 @@ namespace PelroZa.Tests
         {
             Build();
             Exec("create table ViewProductScale (Name nvarchar(50), Code int, Price float, ItemType int)");
-            Exec("insert into ViewProductScale values (@p0, 0, 1, 4), (@p1, 10, 1200, 4), (@p2, 11, 900, 5)", "none", "apple", "pear");
+            Exec("insert into ViewProductScale values (@p0, 0, 1, 4), (@p1, 10, 1200, 4), (@p2, 11, 900, 5), (@p3, 12, 500, 6)", "none", "apple", "pear", "plum");
             List<PluItems> items = db.GetHolooPLU();
-            Assert.Equal(new[] { 10, 11 }, items.Select(i => i.PluNo));
+            Assert.Equal(new[] { 10, 11, 12 }, items.Select(i => i.PluNo));
             Assert.Equal(0, db.InsertHolooItems(items, 4, 5));
             items[0].UnitPrice = 1300;
             Assert.Equal(0, db.InsertHolooItems(items, 4, 5));
-            Assert.Equal("0,10,1,1300,apple,10;0,11,2,900,pear,11", Rows("select ItemClassCode, PluNo, PluUnit, UnitPrice, PluName, ItemCode from DORBEVIK_Item order by PluNo"));
+            Assert.Equal("0,10,1,1300,apple,10;0,11,2,900,pear,11;0,12,0,500,plum,12", Rows("select ItemClassCode, PluNo, PluUnit, UnitPrice, PluName, ItemCode from DORBEVIK_Item order by PluNo"));
         }
 
         [Fact]
