@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
-using AclasLabelScaleDorbevik;
 using DorbevikLabelScale;
 
 
@@ -17,7 +16,6 @@ namespace PelroZa
         public Int32 GetAutoHotKeysAclas(string groups, string Times)
         {
             Int32 count = 1;
-            List<HotKeyItem> Pages = new List<HotKeyItem>();
             try
             {
                 string Newinternal = "select PageNo, KeyNo,PluNo from DORBEVIK_ViewKey where LastUpdate > @Times and ItemClassCode = @ItemClassCode;";
@@ -93,7 +91,6 @@ namespace PelroZa
         public Int32 GetHotKeysAclasWithoutGroup(string Times)
         {
             Int32 count = 1;
-            List<HotKeyItem> Pages = new List<HotKeyItem>();
             try
             {
                 string Newinternal = "select PageNo, KeyNo, PluNo from DORBEVIK_ViewKey where LastUpdate > @Times ;";

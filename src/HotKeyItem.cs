@@ -1,9 +1,0 @@
-namespace AclasLabelScaleDorbevik
-{
-    /// <summary>
-    /// One hot key of a scale's key pages.
-    /// </summary>
-    public class HotKeyItem
-    {
-    }
-}
