@@ -15,13 +15,13 @@ namespace PelroZa
         /// </summary>
         public Int32 GetAutoHotKeysAclas(string groups, string Times)
         {
-            Int32 count = 1;
+            Int32 result = 1;
             try
             {
-                string Newinternal = "select PageNo, KeyNo,PluNo from DORBEVIK_ViewKey where LastUpdate > @Times and ItemClassCode = @ItemClassCode;";
+                string query = "select PageNo, KeyNo,PluNo from DORBEVIK_ViewKey where LastUpdate > @Times and ItemClassCode = @ItemClassCode;";
                 using (SqlConnection con = new SqlConnection(ConnectonString))
                 {
-                    using (SqlCommand cmd = new SqlCommand(Newinternal, con))
+                    using (SqlCommand cmd = new SqlCommand(query, con))
                     {
                         con.Open();
                         // A null Times is sent as SQL NULL; LastUpdate > NULL matches no row, so
@@ -36,19 +36,19 @@ namespace PelroZa
                         {
                             while (dr.Read())
                             {
-                                count = 0;
+                                result = 0;
                             }
                         }
                         con.Close();
                     }
 
                 }
-                return count;
+                return result;
             }
             catch (Exception e)
             {
                 CreateErrorLog.InsertErrorLog("GetAutoHotKeysAclas", "", e.Message);
-                return count;
+                return result;
             }
         }
         /// <summary>
@@ -57,13 +57,13 @@ namespace PelroZa
         /// </summary>
         public Int32 GetHotKeysWithoutGroup(string Times)
         {
-            Int32 count = 1;
+            Int32 result = 1;
             try
             {
-                string Newinternal = "select PageNo, KeyNo,PluNo from DORBEVIK_ViewKey where LastUpdate > @Times ;";
+                string query = "select PageNo, KeyNo,PluNo from DORBEVIK_ViewKey where LastUpdate > @Times ;";
                 using (SqlConnection con = new SqlConnection(ConnectonString))
                 {
-                    using (SqlCommand cmd = new SqlCommand(Newinternal, con))
+                    using (SqlCommand cmd = new SqlCommand(query, con))
                     {
                         con.Open();
                         cmd.Parameters.AddWithValue("@Times", (object)Times ?? DBNull.Value);
@@ -71,18 +71,18 @@ namespace PelroZa
 
                         if (dr.HasRows)
                         {
-                            count = 0;
+                            result = 0;
                         }
                         con.Close();
                     }
 
                 }
-                return count;
+                return result;
             }
             catch (Exception e)
             {
                 CreateErrorLog.InsertErrorLog("GetHotKeysWithoutGroup", "", e.Message);
-                return count;
+                return result;
             }
         }
         /// <summary>
@@ -90,13 +90,13 @@ namespace PelroZa
         /// </summary>
         public Int32 GetHotKeysAclasWithoutGroup(string Times)
         {
-            Int32 count = 1;
+            Int32 result = 1;
             try
             {
-                string Newinternal = "select PageNo, KeyNo, PluNo from DORBEVIK_ViewKey where LastUpdate > @Times ;";
+                string query = "select PageNo, KeyNo, PluNo from DORBEVIK_ViewKey where LastUpdate > @Times ;";
                 using (SqlConnection con = new SqlConnection(ConnectonString))
                 {
-                    using (SqlCommand cmd = new SqlCommand(Newinternal, con))
+                    using (SqlCommand cmd = new SqlCommand(query, con))
                     {
                         con.Open();
                         cmd.Parameters.AddWithValue("@Times", (object)Times ?? DBNull.Value);
@@ -106,19 +106,19 @@ namespace PelroZa
                         {
                             while (dr.Read())
                             {
-                                count = 0;
+                                result = 0;
                             }
                         }
                         con.Close();
                     }
 
                 }
-                return count;
+                return result;
             }
             catch (Exception e)
             {
                 CreateErrorLog.InsertErrorLog("GetHotKeysAclasWithoutGroup", "", e.Message);
-                return count;
+                return result;
             }
         }
         /// <summary>
@@ -187,13 +187,13 @@ namespace PelroZa
         /// </summary>
         public string GetMaxItemTimeStamp(string Group)
         {
-            string count = "";
+            string timeStamp = "";
             try
             {
-                string Newinternal = "Select max(LastUpdate) from DORBEVIK_ViewPlu where ItemClassCode = @ItemClassCode";
+                string query = "Select max(LastUpdate) from DORBEVIK_ViewPlu where ItemClassCode = @ItemClassCode";
                 using (SqlConnection con = new SqlConnection(ConnectonString))
                 {
-                    using (SqlCommand cmd = new SqlCommand(Newinternal, con))
+                    using (SqlCommand cmd = new SqlCommand(query, con))
                     {
                         con.Open();
                         cmd.Parameters.AddWithValue("@ItemClassCode", Group ?? "");
@@ -203,18 +203,18 @@ namespace PelroZa
                         {
                             dr.Read();
 
-                            count = dr[0].ToString();
+                            timeStamp = dr[0].ToString();
                         }
                         con.Close();
                     }
 
                 }
-                return count;
+                return timeStamp;
             }
             catch (Exception e)
             {
                 CreateErrorLog.InsertErrorLog("GetMaxItemTimeStamp", "", e.Message);
-                return count;
+                return timeStamp;
             }
         }
         /// <summary>
@@ -222,13 +222,13 @@ namespace PelroZa
         /// </summary>
         public string GetMaxItemTimeStampWithoutGroup()
         {
-            string count = "";
+            string timeStamp = "";
             try
             {
-                string Newinternal = "Select max(LastUpdate) from DORBEVIK_ViewPlu ";
+                string query = "Select max(LastUpdate) from DORBEVIK_ViewPlu ";
                 using (SqlConnection con = new SqlConnection(ConnectonString))
                 {
-                    using (SqlCommand cmd = new SqlCommand(Newinternal, con))
+                    using (SqlCommand cmd = new SqlCommand(query, con))
                     {
                         con.Open();
                         SqlDataReader dr = cmd.ExecuteReader();
@@ -237,19 +237,19 @@ namespace PelroZa
                         {
                             dr.Read();
 
-                            count = dr[0].ToString();
+                            timeStamp = dr[0].ToString();
                         }
                         con.Close();
                     }
 
                 }
-                return count;
+                return timeStamp;
             }
             catch (Exception e)
             {
 
                 CreateErrorLog.InsertErrorLog("GetMaxItemTimeStampWithoutGroup", "", e.Message);
-                return count;
+                return timeStamp;
             }
         }
         /// <summary>
@@ -258,13 +258,13 @@ namespace PelroZa
         /// </summary>
         public string GetMaxKeyTimeStamp(string Group)
         {
-            string count = "";
+            string timeStamp = "";
             try
             {
-                string Newinternal = "select max(LastUpdate) from DORBEVIK_ViewKey where ItemClassCode = @ItemClassCode";
+                string query = "select max(LastUpdate) from DORBEVIK_ViewKey where ItemClassCode = @ItemClassCode";
                 using (SqlConnection con = new SqlConnection(ConnectonString))
                 {
-                    using (SqlCommand cmd = new SqlCommand(Newinternal, con))
+                    using (SqlCommand cmd = new SqlCommand(query, con))
                     {
                         con.Open();
                         cmd.Parameters.AddWithValue("@ItemClassCode", Group ?? "");
@@ -274,19 +274,19 @@ namespace PelroZa
                         {
                             dr.Read();
 
-                            count = dr[0].ToString();
+                            timeStamp = dr[0].ToString();
                         }
                         con.Close();
                     }
 
                 }
-                return count;
+                return timeStamp;
             }
             catch (Exception e)
             {
 
                 CreateErrorLog.InsertErrorLog("GetMaxKeyTimeStamp", "", e.Message);
-                return count;
+                return timeStamp;
             }
         }
         /// <summary>
@@ -294,13 +294,13 @@ namespace PelroZa
         /// </summary>
         public string GetMaxKeyTimeStampWithoutGroup()
         {
-            string count = "";
+            string timeStamp = "";
             try
             {
-                string Newinternal = "select max(LastUpdate) from DORBEVIK_ViewKey ";
+                string query = "select max(LastUpdate) from DORBEVIK_ViewKey ";
                 using (SqlConnection con = new SqlConnection(ConnectonString))
                 {
-                    using (SqlCommand cmd = new SqlCommand(Newinternal, con))
+                    using (SqlCommand cmd = new SqlCommand(query, con))
                     {
                         con.Open();
                         SqlDataReader dr = cmd.ExecuteReader();
@@ -309,18 +309,18 @@ namespace PelroZa
                         {
                             dr.Read();
 
-                            count = dr[0].ToString();
+                            timeStamp = dr[0].ToString();
                         }
                         con.Close();
                     }
 
                 }
-                return count;
+                return timeStamp;
             }
             catch (Exception e)
             {
                 CreateErrorLog.InsertErrorLog("GetMaxKeyTimeStampWithoutGroup", "", e.Message);
-                return count;
+                return timeStamp;
             }
         }
         /// <summary>
@@ -432,7 +432,7 @@ namespace PelroZa
         /// </summary>
         public Int32 InsertHolooItems(List<PluItems> items, int weightunit, int pcsunit)
         {
-            int counter = 0;
+            int unit = 0;
             try
             {
                 // Upsert keyed on PluNo: a new PLU is inserted under ItemClassCode '0', while an
@@ -450,17 +450,17 @@ namespace PelroZa
                         foreach (PluItems item in items)
                         {
                             if ((int)item.PluUnit == weightunit)
-                                counter = 1;
+                                unit = 1;
                             else if ((int)item.PluUnit == pcsunit)
-                                counter = 2;
+                                unit = 2;
                             else
-                                counter = 0;
+                                unit = 0;
 
                             cmd.Parameters.AddWithValue("@PluNo", item.PluNo);
                             // ItemCode is given the PLU number as well, so imported rows carry the
                             // same value in both columns.
                             cmd.Parameters.AddWithValue("@ItemCode", item.PluNo);
-                            cmd.Parameters.AddWithValue("@PluUnit", counter);
+                            cmd.Parameters.AddWithValue("@PluUnit", unit);
                             cmd.Parameters.AddWithValue("@UnitPrice", item.UnitPrice);
                             cmd.Parameters.AddWithValue("@PluName", item.PluName);
 

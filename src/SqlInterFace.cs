@@ -375,10 +375,10 @@ namespace PelroZa
                 // drop runs as its own batch.
                 using (SqlConnection con = new SqlConnection(ConnectonString))
                 {
-                    using (SqlCommand cmd4 = new SqlCommand(cmd, con))
+                    using (SqlCommand cm = new SqlCommand(cmd, con))
                     {
                         con.Open();
-                        cmd4.ExecuteNonQuery();
+                        cm.ExecuteNonQuery();
                         con.Close();
                     }
                     using (SqlCommand cm = new SqlCommand(cmd1, con))
