@@ -398,9 +398,8 @@ namespace PelroZa
                                 if(!string.IsNullOrEmpty(dr[2].ToString()))
                                 {
                                     int price = 0;
-                                    bool convert = Int32.TryParse(dr[2].ToString(), out price);
-                                    if (convert)
-                                        item.UnitPrice = Int32.Parse(dr[2].ToString());
+                                    if (Int32.TryParse(dr[2].ToString(), out price))
+                                        item.UnitPrice = price;
                                 }
                                 else
                                     item.UnitPrice = 0;
