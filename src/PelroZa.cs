@@ -141,7 +141,7 @@ namespace PelroZa
                         cmd.Parameters.AddWithValue("@ScaleIP", IP ?? "");
                         cmd.ExecuteNonQuery();
                         con.Close();
-                        return 0;
+                        return (int)Messages.Done;
                     }
                 }
 
@@ -149,7 +149,7 @@ namespace PelroZa
             catch (Exception e)
             {
                 CreateErrorLog.InsertErrorLog("InsertLastSendItems", "", e.Message);
-                return 1;
+                return (int)Messages.CannotAccessSQL;
             }
         }
         /// <summary>
@@ -169,7 +169,7 @@ namespace PelroZa
                         cmd.Parameters.AddWithValue("@ScaleIP", IP ?? "");
                         cmd.ExecuteNonQuery();
                         con.Close();
-                        return 0;
+                        return (int)Messages.Done;
                     }
                 }
 
@@ -177,7 +177,7 @@ namespace PelroZa
             catch (Exception e)
             {
                 CreateErrorLog.InsertErrorLog("InsertLastSendKey", "", e.Message);
-                return 1;
+                return (int)Messages.CannotAccessSQL;
             }
         }
         /// <summary>
@@ -473,14 +473,14 @@ namespace PelroZa
                         // written before the failure stay written, because no transaction wraps
                         // the loop.
                         con.Close();
-                        return 0;
+                        return (int)Messages.Done;
                     }
                 }
             }
             catch (Exception e)
             {
                 CreateErrorLog.InsertErrorLog("InsertHolooItems", "", e.Message);
-                return 1;
+                return (int)Messages.CannotAccessSQL;
             }
         }
 
@@ -538,14 +538,14 @@ namespace PelroZa
                             cmd.Parameters.Clear();
                         }
                         con.Close();
-                        return 0;
+                        return (int)Messages.Done;
                     }
                 }
             }
             catch (Exception e)
             {
                 CreateErrorLog.InsertErrorLog("InsertSavePLUs", "", e.Message);
-                return 1;
+                return (int)Messages.CannotAccessSQL;
             }
 
         }
@@ -605,14 +605,14 @@ namespace PelroZa
                             cmd.Parameters.Clear();
                         }
                         con.Close();
-                        return 0;
+                        return (int)Messages.Done;
                     }
                 }
             }
             catch (Exception e)
             {
                 CreateErrorLog.InsertErrorLog("InsertSavePLUsHyper", "", e.Message);
-                return 1;
+                return (int)Messages.CannotAccessSQL;
             }
         }
         /// <summary>
