@@ -1,7 +1,5 @@
 using System;
-using System.Net.Sockets;
 using System.Data.SqlClient;
-using System.Timers;
 namespace PelroZa
 {
     public partial class PelroZa

@@ -1,7 +1,3 @@
-using System.Net.Sockets;
-using System.Data.SqlClient;
-using System.Timers;
-
 namespace PelroZa
  {
     /// <summary>
