@@ -53,7 +53,7 @@ namespace PelroZa
             set { newPrice = value; }
         }
         /// <summary>
-        /// PluNmae of Product
+        /// PluName of Product
         /// </summary>
         private string pluName;
         public string PluName
