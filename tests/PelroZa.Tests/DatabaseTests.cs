@@ -11,15 +11,15 @@ using Xunit;
 namespace PelroZa.Tests
 {
     /// <summary>
-    /// The library's jobs as a caller runs them, each on a fresh database of the stand-in SQL
+    /// The library's methods as a caller runs them, each on a fresh database of the stand-in SQL
     /// Server; rows that other programs write are written here with parameterized SQL.
     /// </summary>
-    public class JobTests : IDisposable
+    public class DatabaseTests : IDisposable
     {
         private readonly TdsServer server = new TdsServer(0);
         private readonly PelroZa db;
 
-        public JobTests()
+        public DatabaseTests()
         {
             db = new PelroZa { ConnectonString = $"Data Source=127.0.0.1,{server.Port};Initial Catalog=Test;User ID=sa;Password=x" };
         }
